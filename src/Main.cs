@@ -1,0 +1,1028 @@
+using System;
+using System.IO;
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+
+namespace Manta2_Control_Software
+{
+	public partial class Main : global::System.Windows.Forms.Form
+	{
+		/// <summary>
+		/// The command queue is '|'-separated. Only "BP &lt;value&gt;" is sent now. The scroll-on
+		/// command with the saved interval is left queued to follow. When the dialog is cancelled,
+		/// scrolling is resumed right away.
+		/// </summary>
+		private void SetBPToolStripMenuItem_Click(object sender, global::System.EventArgs e)
+		{
+			global::System.Exception ex;
+			ushort num;
+			bool flag = TestMantaConnected(true);
+			if (flag)
+			{
+				try
+				{
+					bpFormShowing = true;
+					TurnOffScrolling();
+					flag = My.MyProject.Forms.SetBP.ShowDialog() == global::System.Windows.Forms.DialogResult.OK;
+					if (flag)
+					{
+						Main main = this;
+						string text = "BP ";
+						string text2 = My.MyProject.Forms.SetBP.BPTextBox.Text;
+						string str = "|wconfig|scroll -on -t ";
+						num = savedSettings.ScrollInterval;
+						main.commandsToExecute = text + text2 + str + num.ToString();
+						SendSerialData(commandsToExecute.Substring(0, commandsToExecute.IndexOf("|")));
+					}
+					else
+					{
+						TurnOnScrolling();
+					}
+					bpFormShowing = false;
+				}
+				catch (global::System.Exception obj)
+				{
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+					ex = obj;
+					bpFormShowing = false;
+					HandleError(Name, ex, checked(SHOWMSG + LOGASEXC));
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+				}
+			}
+		}
+
+		private void GraphingToolStripMenuItem_Click(object sender, global::System.EventArgs e)
+		{
+			if (TestMantaConnected(true))
+			{
+				try
+				{
+					if (My.MyProject.Forms.Graphs.IsGraphInitialized)
+					{
+						My.MyProject.Forms.Graphs.Show();
+					}
+				}
+				catch (global::System.Exception obj)
+				{
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+					global::System.Exception ex = obj;
+					HandleError(ex.Message, ex, TRACEONLY);
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+				}
+			}
+		}
+
+		private void CommandPromptToolStripMenuItem_Click(object sender, global::System.EventArgs e)
+		{
+			try
+			{
+				commandPromptShowing = true;
+				TurnOffScrolling();
+				My.MyProject.Forms.CommandPrompt.ShowDialog();
+				TurnOnScrolling();
+				commandPromptShowing = false;
+			}
+			catch (global::System.Exception obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				global::System.Exception ex = obj;
+				HandleError(Name, ex, LOGASEVENT);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+
+		private void TakeaSnapshot_Click(object sender, global::System.EventArgs e)
+		{
+			global::System.Windows.Forms.Button button;
+			global::System.Exception ex;
+			bool flag = TestMantaConnected(true);
+			if (flag)
+			{
+				try
+				{
+					button = (global::System.Windows.Forms.Button)sender;
+					// A button whose caption contains "without" takes an unannotated snapshot.
+					// Queuing "snapshot" needs a saved non-empty snapshot location. Otherwise
+					// nothing is queued.
+					flag = !(button.Text.IndexOf("without") == -1);
+					if (flag)
+					{
+						annotateSnapshot = false;
+					}
+					else
+					{
+						annotateSnapshot = true;
+					}
+					flag = !(Operators.CompareString(savedSettings.SnapshotFileLocation, null, false) == 0);
+					if (flag && savedSettings.SnapshotFileLocation.Length > 0)
+					{
+						commandsToExecute = "snapshot";
+					}
+				}
+				catch (global::System.Exception obj)
+				{
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+					ex = obj;
+					HandleError(Name, ex, LOGASEVENT);
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+				}
+			}
+		}
+
+		private void ExportAllFiles_Click(object sender, global::System.EventArgs e)
+		{
+			try
+			{
+				My.MyProject.Forms.FileForm.exportAll = true;
+				showFileForm();
+			}
+			catch (global::System.Exception obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				global::System.Exception ex = obj;
+				HandleError(Name, ex, LOGASEVENT);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+
+		private void RunWiper_Click(object sender, global::System.EventArgs e)
+		{
+			if (TestMantaConnected(true))
+			{
+				try
+				{
+					SendSerialData("wipe");
+				}
+				catch (global::System.Exception obj)
+				{
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+					global::System.Exception ex = obj;
+					HandleError(Name, ex, LOGASEVENT);
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+				}
+			}
+		}
+
+		private void Main_Load(object sender, global::System.EventArgs e)
+		{
+			global::System.Version currentVersion;
+			string text;
+			try
+			{
+				// CurrentDeployment throws when the program was not installed through ClickOnce.
+				// That is why a fallback version string is set.
+				currentVersion = global::System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion;
+				text = $"{currentVersion}";
+				ProdVer = text;
+			}
+			catch (global::System.Exception obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				ProdVer = "2.2.";
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+			int num;
+			global::System.Exception ex;
+			try
+			{
+				savedSettings.LoadSettings();
+				num = 1;
+				int num2;
+				do
+				{
+					// Indices 1 through 34 are cleared. Index 0 is left untouched.
+					My.MyProject.Forms.NewMantaSetup.fieldValues[num] = "";
+					num = checked(num + 1);
+					num2 = 34;
+				}
+				while (num <= num2);
+				ToolStripProgressBar1.Visible = true;
+				ToolStripProgressBar1.Maximum = 5;
+				captureIsOn = false;
+				circulatorIsOn = false;
+				loggingIsOn = false;
+				portOpenCount = 0;
+				ReceivedString = "";
+				currentPort = savedSettings.Port;
+				fromPortSelection = true;
+				initTimeoutTimer.Start();
+				if (!File.Exists("restart.bat"))
+				{
+					Restart2.Visible = false;
+				}
+				if (DebugCOM)
+				{
+					global::System.Windows.Forms.MessageBox.Show("Program Loaded");
+				}
+			}
+			catch (global::System.Exception obj2)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
+				ex = obj2;
+				HandleError(Name, ex, LOGASEVENT);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+
+		private void Main_Paint(object sender, global::System.Windows.Forms.PaintEventArgs e)
+		{
+			string[] array;
+			ushort num;
+			global::System.Exception ex;
+			try
+			{
+				ToolStripStatusLabel2.Text = "| Snapshot: " + savedSettings.SnapshotFileLocation;
+				if (mantaInitialized)
+				{
+					ToolStripStatusLabel1.Text = "Connected on ";
+					if (usingBT != 0)
+					{
+						ToolStripStatusLabel6.Text = btName;
+					}
+					else
+					{
+						ToolStripStatusLabel6.Text = currentPort;
+					}
+					ToolStripStatusLabel3.Text = "| Scuba Logging is ";
+					if (loggingIsOn)
+					{
+						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel3;
+						toolStripStatusLabel.Text += "ON";
+					}
+					else
+					{
+						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel3;
+						toolStripStatusLabel.Text += "OFF";
+					}
+					ToolStripStatusLabel4.Text = "| Log Interval: ";
+					// Minute intervals are shown as hours plus minutes. For example, 135 shows as
+					// "2 hr 15 min", and 45 shows as "45 min".
+					num = Convert.ToUInt16(loggingInterval);
+					if (My.MyProject.Forms.LoggingSetup.LogIntervalIsSeconds)
+					{
+						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel4;
+						toolStripStatusLabel.Text += num.ToString() + " sec";
+					}
+					else
+					{
+						if (num >= 60)
+						{
+							global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel2 = ToolStripStatusLabel4;
+							global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel3 = toolStripStatusLabel2;
+							string text = toolStripStatusLabel2.Text;
+							ushort num2 = Convert.ToUInt16(num / 60);
+							toolStripStatusLabel3.Text = text + num2.ToString() + " hr ";
+						}
+						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel4 = ToolStripStatusLabel4;
+						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel5 = toolStripStatusLabel4;
+						string text2 = toolStripStatusLabel4.Text;
+						checked
+						{
+							int num3 = num % 60;
+							toolStripStatusLabel5.Text = text2 + num3.ToString() + " min";
+						}
+					}
+					ToolStripStatusLabel5.Text = "| Log File: " + logFileName;
+					ToolStripProgressBar1.Visible = false;
+				}
+				else
+				{
+					ToolStripStatusLabel3.Text = " ";
+					ToolStripStatusLabel4.Text = " ";
+					ToolStripStatusLabel5.Text = " ";
+					ToolStripStatusLabel6.Text = " ";
+					if (Operators.CompareString(global::System.Threading.Thread.CurrentThread.CurrentUICulture.Name, "fr-FR", false) == 0)
+					{
+						if (!Information.IsNothing(mantaPort))
+						{
+							if (mantaPort.IsOpen)
+							{
+								ToolStripStatusLabel1.Text = "Initialisation Scuba sur " + currentPort;
+							}
+							else if (Operators.CompareString(currentPort, "nextport", false) == 0)
+							{
+								ToolStripStatusLabel1.Text = "Scuba non connectée";
+							}
+							else
+							{
+								ToolStripStatusLabel1.Text = "Scuba non connectée";
+							}
+						}
+						else
+						{
+							ToolStripStatusLabel1.Text = "Scuba non connectée";
+						}
+					}
+					else if (usingBT != 0)
+					{
+						ToolStripStatusLabel1.Text = "Bluetooth device " + btName + " connected";
+					}
+					else if (!Information.IsNothing(mantaPort))
+					{
+						if (mantaPort.IsOpen)
+						{
+							ToolStripStatusLabel1.Text = "Scuba Initializing on " + currentPort;
+						}
+						else if (Operators.CompareString(currentPort, "nextport", false) != 0)
+						{
+							ToolStripStatusLabel1.Text = "Scuba Not Connected";
+						}
+						else
+						{
+							ToolStripStatusLabel1.Text = "Manta Not Connected";
+						}
+					}
+					else
+					{
+						ToolStripStatusLabel1.Text = "Manta Not Connected";
+					}
+				}
+				// The title uses the first two version parts, so ProdVer needs at least one '.'.
+				// The fallback "2.2." gives "2.2".
+				array = ProdVer.Split(new char[1] { '.' });
+				if (Operators.CompareString(global::System.Threading.Thread.CurrentThread.CurrentUICulture.Name, "fr-FR", false) == 0)
+				{
+					Text = "Logiciel Contrôle Scuba - " + array[0] + "." + array[1];
+				}
+			}
+			catch (global::System.Exception obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				ex = obj;
+				HandleError(Name, ex, LOGASEXC);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+
+		/// <summary>
+		/// Fires when no reply arrived in time. It resends only the first '|'-separated command of
+		/// the queue, without removing it. It stays quiet while files are being received or serial
+		/// numbers are being set.
+		/// </summary>
+		private void comTimeoutHandler(object sender, global::System.EventArgs e)
+		{
+			comTimeoutTimer.Stop();
+			myListener.WriteLine("comtimeout");
+			if (!receivingFiles & !settingSNs && commandsToExecute.Length > 0 & comsOpen())
+			{
+				if (!(commandsToExecute.IndexOf("|") == -1))
+				{
+					SendSerialData(commandsToExecute.Substring(0, commandsToExecute.IndexOf("|")));
+				}
+				else if (commandsToExecute.Length > 0)
+				{
+					SendSerialData(commandsToExecute);
+				}
+			}
+		}
+		/// <summary>
+		/// True when the serial port is open or any Bluetooth connection is counted. mantaPort must
+		/// already exist, or this throws.
+		/// </summary>
+		public bool comsOpen()
+		{
+			return ((mantaPort.IsOpen ? 1 : 0) | usingBT) != 0;
+		}
+		/// <summary>
+		/// While serial numbers are being set, each tick sends and removes one '|'-separated
+		/// command. For "A|B|C", the ticks send A, then B, then C. The last item, which has no '|',
+		/// is sent as the final command. The setup form is then closed and a restart is flagged.
+		/// </summary>
+		private void halfsecondTimerHandler(object sender, global::System.EventArgs e)
+		{
+			if (settingSNs)
+			{
+				bool flag = !(commandsToExecute.IndexOf("|") == -1);
+				if (flag)
+				{
+					// The shown text keeps the trailing '|', because the substring length is
+					// IndexOf+1.
+					My.MyProject.Forms.CustomMessageBox.Line1 = "Programming Scuba, " + commandsToExecute.Substring(0, checked(commandsToExecute.IndexOf("|") + 1));
+					flag = !My.MyProject.Forms.CustomMessageBox.Visible;
+					if (flag)
+					{
+						My.MyProject.Forms.CustomMessageBox.Show();
+					}
+					SendSerialData(commandsToExecute.Substring(0, commandsToExecute.IndexOf("|")));
+					commandsToExecute = commandsToExecute.Substring(checked(commandsToExecute.IndexOf("|") + 1));
+				}
+				else
+				{
+					My.MyProject.Forms.CustomMessageBox.Line1 = "Scuba is Restarting";
+					SendSerialData(commandsToExecute);
+					My.MyProject.Forms.CustomMessageBox.Hide();
+					My.MyProject.Forms.NewMantaSetup.Close();
+					commandsToExecute = "";
+					restartNextTime = true;
+				}
+			}
+			else
+			{
+				halfsecondTimer.Stop();
+				AddToMainListViewItem(toAdd);
+			}
+		}
+		/// <summary>
+		/// This is the watchdog. Each tick arms clearScreenTimeout, and it is expected that a reply
+		/// from the sonde clears the flag before the next tick. If the flag is still set, the link
+		/// is treated as lost: readings are masked with "***" and the port is reset. The tick then
+		/// moves to a 1 s interval, and returns to 5 s after the link recovers.
+		/// </summary>
+		private void keepAliveTimerHandler(object sender, global::System.EventArgs e)
+		{
+			int num;
+			global::System.Exception ex;
+			try
+			{
+				if (!enableCTTimer)
+				{
+					keepAliveTimer.Stop();
+					return;
+				}
+				// In the "easter" debug sequence, one step is sent per tick, and only after the
+				// previous step got a response.
+				if (commandsToExecute.StartsWith("easter"))
+				{
+					if (gotResponseFromDebug)
+					{
+						gotResponseFromDebug = false;
+						if (My.MyProject.Forms.DebugScrolling.Visible)
+						{
+							SendSerialData("dv");
+						}
+						else if (debugStep == 1)
+						{
+							keepAliveTimer.Enabled = false;
+							SendSerialData("scr");
+							commandsToExecute = "";
+						}
+						else
+						{
+							debugStep = 0;
+							SendSerialData("exit");
+						}
+					}
+				}
+				else if (clearScreenTimeout)
+				{
+					clearedScreenBefore = true;
+					keepAliveTimer.Interval = 1000;
+					int num2 = checked(ListView1.Items.Count - 1);
+					num = 1;
+					// Row 0 is skipped, so its values stay as they are.
+					while (num <= num2)
+					{
+						ListView1.Items[num].SubItems[1].Text = "***";
+						ListView1.Items[num].SubItems[2].Text = "***";
+						num = checked(num + 1);
+					}
+					if (mantaInitialized)
+					{
+						mantaPort.Close();
+						mantaInitialized = false;
+						TestMantaConnected(true);
+					}
+					else
+					{
+						TestMantaConnected(false);
+					}
+					ToolStripProgressBar1.Visible = true;
+					ToolStripProgressBar1.Value = 0;
+					ToolStripStatusLabel1.Text = "Scuba Not Connected";
+					ToolStripStatusLabel6.Text = " ";
+					parametersChanged = true;
+				}
+				else if (!clearScreenTimeout && clearedScreenBefore && !receivingFiles && !fileFormShowing && !calibrationFormShowing)
+				{
+					clearedScreenBefore = false;
+					keepAliveTimer.Interval = 5000;
+					initTimeoutTimer.Enabled = true;
+					parametersChanged = true;
+				}
+				// A keep-alive is sent only when no command is queued. During calibration it is
+				// the literal "KEEPALIVE". Otherwise it is "GHJK", which SendSerialData sends as
+				// an empty line.
+				if (comsOpen() & commandsToExecute.Length == 0)
+				{
+					if (calibrationFormShowing)
+					{
+						SendSerialData("KEEPALIVE");
+					}
+					else
+					{
+						SendSerialData("GHJK");
+					}
+				}
+				keepAliveTimer.Enabled = true;
+				// The watchdog is not armed while the calibration or file form is open, because
+				// those exchanges may go quiet for longer.
+				if (!calibrationFormShowing & !fileFormShowing)
+				{
+					clearScreenTimeout = true;
+				}
+			}
+			catch (global::System.Exception obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				ex = obj;
+				currentPort = "nextport";
+				global::System.Windows.Forms.MessageBox.Show(ex.Message);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+
+		/// <summary>
+		/// Runs on each init-timer tick and tries one serial port per tick. The candidates come
+		/// from the SERIALCOMM registry values whose names contain "Serial". currentPort moves to
+		/// the entry after the last tried port. "nextport" is the sentinel meaning the next tick
+		/// starts from the first port.
+		/// </summary>
+		private void initTimeoutHandler(object sender, global::System.EventArgs e)
+		{
+			global::Microsoft.Win32.RegistryKey serialCommKey;
+			global::Microsoft.Win32.RegistryKey localMachine;
+			string text2;
+			string text3;
+			string text4;
+			object obj;
+			string text5;
+			global::System.UnauthorizedAccessException ex;
+			global::System.ArgumentException ex2;
+			global::System.IO.FileNotFoundException ex3;
+			global::System.IO.IOException ex4;
+			global::System.Exception ex5;
+			global::System.TimeoutException ex6;
+			global::System.Exception ex7;
+			try
+			{
+				localMachine = global::Microsoft.Win32.Registry.LocalMachine;
+				serialCommKey = localMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM\\", false);
+				text2 = "";
+				Array.Clear(PortsString, 0, PortsString.Length);
+				string[] valueNames = serialCommKey.GetValueNames();
+				int num = 0;
+				while (num < valueNames.Length)
+				{
+					text3 = valueNames[num];
+					if (!(text3.IndexOf("Serial") == -1))
+					{
+						text2 = Conversions.ToString(Operators.AddObject(text2, Operators.AddObject(serialCommKey.GetValue(text3), ",")));
+					}
+					num = checked(num + 1);
+				}
+				if (text2.Length > 0)
+				{
+					text2 = text2.Trim(new char[1] { ',' });
+					PortsString = text2.Split(',');
+					if (DebugCOM)
+					{
+						global::System.Windows.Forms.MessageBox.Show("Trying ports");
+					}
+					mantaPort = new global::System.IO.Ports.SerialPort();
+					// After a manual port choice, the chosen port is tried once as-is instead of
+					// advancing. The flag is then cleared, so later ticks advance.
+					if (!fromPortSelection)
+					{
+						string[] portsString = PortsString;
+						int num2 = 0;
+						// If currentPort matches the last list entry, the loop ends with
+						// "nextport". That wraps the search back to the start.
+						while (num2 < portsString.Length)
+						{
+							text4 = portsString[num2];
+							if (Operators.CompareString(currentPort, text4, false) == 0)
+							{
+								currentPort = "nextport";
+							}
+							else if (Operators.CompareString(currentPort, "nextport", false) == 0)
+							{
+								currentPort = text4;
+								break;
+							}
+							num2 = checked(num2 + 1);
+						}
+					}
+					fromPortSelection = false;
+					// After more than 4 full passes with no reply (portOpenCount reaches 5), the
+					// timer stops and the user is asked whether to search again. Cancel leaves the
+					// timer stopped.
+					if (Operators.CompareString(currentPort, "nextport", false) == 0 & portOpenCount > 4)
+					{
+						portOpenCount = 0;
+						initTimeoutTimer.Stop();
+						My.MyProject.Forms.CustomMessageBox.Line1 = "Could not find Scuba,";
+						My.MyProject.Forms.CustomMessageBox.Line2 = "try all ports again?";
+						My.MyProject.Forms.CustomMessageBox.autoClose = false;
+						if (My.MyProject.Forms.CustomMessageBox.ShowDialog() == global::System.Windows.Forms.DialogResult.OK)
+						{
+							errorNotShown = 0;
+							initTimeoutTimer.Start();
+							if (PortsString.Length > 0)
+							{
+								currentPort = PortsString[0];
+							}
+						}
+						else
+						{
+							return;
+						}
+					}
+					else if (Operators.CompareString(currentPort, "nextport", false) == 0)
+					{
+						portOpenCount = checked(portOpenCount + 1);
+						if (PortsString.Length > 0)
+						{
+							currentPort = PortsString[0];
+						}
+					}
+					if (DebugCOM)
+					{
+						global::System.Windows.Forms.MessageBox.Show("Trying port " + currentPort);
+					}
+					if (!(currentPort.IndexOf("COM") == -1))
+					{
+						try
+						{
+							obj = false;
+							string[] portsString = PortsString;
+							int num4 = 0;
+							while (num4 < portsString.Length)
+							{
+								text5 = portsString[num4];
+								if (Operators.CompareString(currentPort, text5, false) == 0)
+								{
+									obj = true;
+								}
+								num4 = checked(num4 + 1);
+							}
+							// A port name no longer in the registry list is dropped. The next tick
+							// restarts the search from the first port.
+							if (Conversions.ToBoolean(Operators.NotObject(obj)))
+							{
+								fromPortSelection = false;
+								currentPort = "nextport";
+								return;
+							}
+							else
+							{
+								mantaPort.PortName = currentPort;
+								mantaPort.Encoding = global::System.Text.Encoding.GetEncoding("Windows-1252");
+								// These are the sonde link settings: 19200 baud, 8N1 framing,
+								// Windows-1252 text.
+								mantaPort.BaudRate = 19200;
+								mantaPort.DataBits = 8;
+								mantaPort.Parity = global::System.IO.Ports.Parity.None;
+								mantaPort.StopBits = global::System.IO.Ports.StopBits.One;
+								mantaPort.WriteTimeout = 2000;
+								if (!mantaPort.IsOpen)
+								{
+									mantaPort.Open();
+								}
+								if (DebugCOM)
+								{
+									global::System.Windows.Forms.MessageBox.Show("Opened port " + currentPort);
+								}
+							}
+						}
+						catch (global::System.UnauthorizedAccessException ex8)
+						{
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex8);
+							ex = ex8;
+							// On the first access denial the same port is kept for one retry on
+							// the next tick. This works because fromPortSelection stops the port
+							// from advancing. Only a repeated denial is traced.
+							if (triedToOpenOnceAlready)
+							{
+								HandleError(ex.Message, ex, TRACEONLY);
+							}
+							else
+							{
+								triedToOpenOnceAlready = true;
+								fromPortSelection = true;
+							}
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+							return;
+						}
+						catch (global::System.ArgumentException ex9)
+						{
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex9);
+							ex2 = ex9;
+							currentPort = "nextport";
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+						}
+						catch (global::System.IO.FileNotFoundException ex10)
+						{
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex10);
+							ex3 = ex10;
+							currentPort = "nextport";
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+						}
+						catch (global::System.IO.IOException ex11)
+						{
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex11);
+							ex4 = ex11;
+							global::System.Windows.Forms.MessageBox.Show("Cannot open " + currentPort + ", you may need to restart the Program.");
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+						}
+						catch (global::System.Exception obj2)
+						{
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
+							ex5 = obj2;
+							HandleError(ex5.Message, ex5, TRACEONLY);
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+						}
+						Invalidate();
+					}
+				}
+				// "ver" is the probe. The reply is expected to mark the sonde initialized, while
+				// the comTimeout resends it if nothing comes back.
+				if (comsOpen())
+				{
+					triedToOpenOnceAlready = false;
+					commandsToExecute = "ver";
+					if (enableCTTimer)
+					{
+						comTimeoutTimer.Start();
+					}
+					SendSerialData("ver");
+					if (DebugCOM)
+					{
+						global::System.Windows.Forms.MessageBox.Show("Waiting for reply from " + currentPort);
+					}
+				}
+				else
+				{
+					myListener.WriteLine("OpenSerialPort failed to open " + currentPort + ".");
+				}
+				if (mantaPort.IsOpen)
+				{
+					myListener.WriteLine("OpenSerialPort finished.");
+				}
+				else
+				{
+					ToolStripStatusLabel1.Text = "No COM Ports Found";
+				}
+			}
+			catch (global::System.TimeoutException obj3)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj3);
+				ex6 = obj3;
+				if (errorNotShown < 2)
+				{
+					global::System.Windows.Forms.MessageBox.Show(currentPort + " did not respond");
+				}
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+			catch (global::System.Exception obj4)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj4);
+				ex7 = obj4;
+				if (errorNotShown < 2)
+				{
+					global::System.Windows.Forms.MessageBox.Show(ex7.Message);
+				}
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+		/// <summary>
+		/// Sends one command to the sonde over whichever link is open. While programmingMode is
+		/// set, nothing is sent at all. Data longer than 512 characters goes out in 512-character
+		/// chunks: 1100 characters become writes of 512, 512 and 76.
+		/// </summary>
+		public void SendSerialData(string data)
+		{
+			int num;
+			string text;
+			global::System.TimeoutException ex;
+			global::System.Exception ex2;
+			try
+			{
+				if (!programmingMode)
+				{
+					num = 512;
+					if (data.Length == 0)
+					{
+						return;
+					}
+					do
+					{
+						if (data.Length == 0)
+						{
+							return;
+						}
+						// Any data containing "snapshot" is never written here. It leaves the loop
+						// before any chunk goes out.
+						if (!(data.IndexOf("snapshot") == -1))
+						{
+							break;
+						}
+						text = "";
+						myListener.WriteLine("About to write.");
+						if (data.Length > num)
+						{
+							text = data.Substring(num);
+							data = data.Substring(0, num);
+						}
+						if (!Information.IsNothing(mantaPort) && comsOpen())
+						{
+							// Several command words are translated before writing. The checks are
+							// substring matches in this order, so the first match wins. For
+							// example, any text containing "z" becomes "reset", but only while the
+							// calibration form shows.
+							if (!(data.IndexOf("ENTER") == -1) & calibrationFormShowing)
+							{
+								rawWrite("");
+							}
+							else if (!(data.IndexOf("GHJK") == -1))
+							{
+								rawWrite("");
+							}
+							else if (!(data.IndexOf("OK") == -1) & calibrationFormShowing)
+							{
+								rawWrite("Y");
+							}
+							else if (!(data.IndexOf("Quit") == -1) | !(data.IndexOf("Sort") == -1) & calibrationFormShowing)
+							{
+								rawWrite("EXIT");
+							}
+							else if (!(data.IndexOf("rogram") == -1) | !(data.IndexOf("ROGRAM") == -1))
+							{
+								programmingMode = true;
+								rawWrite("program");
+							}
+							else if (!(data.IndexOf("pgm_sensor") == -1) | !(data.IndexOf("PGM_SENSOR") == -1))
+							{
+								programmingMode = true;
+								rawWrite("pgm_sensor");
+							}
+							else if (!(data.IndexOf("z") == -1) & calibrationFormShowing)
+							{
+								rawWrite("reset");
+							}
+							else if (!(data.IndexOf("ontinuer") == -1) & calibrationFormShowing)
+							{
+								rawWrite("continue");
+							}
+							else
+							{
+								rawWrite(data);
+							}
+							myListener.WriteLine("Wrote: " + data);
+							// Each write restarts the com timeout. If no reply stops it,
+							// comTimeoutHandler resends the head of commandsToExecute.
+							if (enableCTTimer)
+							{
+								comTimeoutTimer.Start();
+							}
+						}
+						else
+						{
+							myListener.WriteLine("Cannot write: " + data + ".  No port open.");
+						}
+						data = text;
+					}
+					while (text.Length > 0);
+				}
+			}
+			catch (global::System.TimeoutException obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				ex = obj;
+				if (mantaPort.IsOpen)
+				{
+					mantaPort.Dispose();
+					mantaPort = new global::System.IO.Ports.SerialPort();
+					mantaPort.Open();
+				}
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+			catch (global::System.Exception obj2)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
+				ex2 = obj2;
+				HandleError(Name, ex2, TRACEONLY);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+		/// <summary>
+		/// Every write is terminated with CR LF. The data goes to the Bluetooth link when usingBT
+		/// is nonzero, otherwise to the serial port.
+		/// </summary>
+		public void rawWrite(string toWrite)
+		{
+			if (usingBT != 0)
+			{
+				My.MyProject.Forms.DiscoveryForm.btwrite(toWrite + "\r\n");
+			}
+			else
+			{
+				mantaPort.Write(toWrite + "\r\n");
+			}
+		}
+		/// <summary>
+		/// Runs on the serial port's thread. It marshals to the UI thread and then polls until that
+		/// call finishes, so no new data is handled until the list view has been updated.
+		/// </summary>
+		private void DataReceived(object sender, global::System.IO.Ports.SerialDataReceivedEventArgs e)
+		{
+			global::System.IAsyncResult asyncResult;
+			string text;
+			global::System.Threading.ThreadAbortException ex;
+			global::System.Exception ex2;
+			try
+			{
+				if (!FormClosingBool)
+				{
+					asyncResult = ListView1.BeginInvoke(new myDelegate(updateTextBox), new object[0]);
+					while (!asyncResult.IsCompleted)
+					{
+						global::System.Threading.Thread.Sleep(10);
+					}
+					text = Conversions.ToString(ListView1.EndInvoke(asyncResult));
+				}
+			}
+			catch (global::System.Threading.ThreadAbortException obj)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				ex = obj;
+				ex = null;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+			catch (global::System.Exception obj2)
+			{
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
+				ex2 = obj2;
+				HandleError(Name, ex2, LOGASEVENT);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
+			}
+		}
+		/// <summary>
+		/// usingBT counts Bluetooth connections instead of holding a flag, so several connects need
+		/// as many disconnects before serial mode returns. A disconnect removes the list row named
+		/// after the device. Only when useBT is true is "ver" sent straight over Bluetooth to start
+		/// initialization.
+		/// </summary>
+		public void BluetoothConnected(bool useBT, string useName)
+		{
+			global::System.Collections.IEnumerator enumerator = null;
+			My.MyProject.Forms.CustomMessageBox.ShowedError = false;
+			enableCTTimer = true;
+			btName = useName;
+			global::System.Windows.Forms.ListViewItem listViewItem;
+			bool flag = useBT;
+			bool flag2;
+			if (flag)
+			{
+				usingBT = checked(usingBT + 1);
+			}
+			else
+			{
+				flag = usingBT > 0;
+				if (flag)
+				{
+					try
+					{
+						enumerator = ListView1.Items.GetEnumerator();
+						while (enumerator.MoveNext())
+						{
+							listViewItem = (global::System.Windows.Forms.ListViewItem)enumerator.Current;
+							flag2 = Operators.CompareString(listViewItem.Text, btName, false) == 0;
+							if (flag2)
+							{
+								listViewItem.Remove();
+							}
+						}
+					}
+					finally
+					{
+						flag2 = enumerator is global::System.IDisposable;
+						if (flag2)
+						{
+							(enumerator as global::System.IDisposable).Dispose();
+						}
+					}
+					usingBT = checked(usingBT - 1);
+				}
+			}
+			mantaInitialized = false;
+			flag2 = useBT;
+			if (flag2)
+			{
+				My.MyProject.Forms.DiscoveryForm.btwrite("ver\r\n");
+				commandsToExecute = "ver";
+				ToolStripProgressBar1.Visible = true;
+				ToolStripProgressBar1.Value = 0;
+				Button2.Enabled = false;
+			}
+			else
+			{
+				ToolStripStatusLabel1.Text = "Scuba Not Connected";
+				ToolStripStatusLabel6.Text = "";
+				comTimeoutTimer.Stop();
+				initTimeoutTimer.Stop();
+				keepAliveTimer.Stop();
+				Button2.Enabled = true;
+			}
+		}
+	}
+}
