@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Manta2_Control_Software
+{
+	/// <summary>Plots the readings received so far: one line a parameter, each scaled to its own range.</summary>
+	public class Graphs : Form
+	{
+		private static readonly List<string[]> readings = new List<string[]>();
+		private static readonly Color[] colors = { Color.Red, Color.Blue, Color.Green, Color.DarkOrange, Color.Purple, Color.Brown, Color.Black };
+
+		public Graphs()
+		{
+			Text = "Graphs";
+			ClientSize = new Size(640, 400);
+			BackColor = Color.White;
+			DoubleBuffered = true;
+			ResizeRedraw = true;
+			Paint += Graphs_Paint;
+		}
+
+		public bool IsGraphInitialized => readings.Count > 0;
+
+		internal void AddReading(string[] parts)
+		{
+			readings.Add(parts);
+			Invalidate();
+		}
+
+		private void Graphs_Paint(object sender, PaintEventArgs e)
+		{
+			if (readings.Count == 0)
+			{
+				return;
+			}
+			string[] last = readings[readings.Count - 1];
+			float width = ClientSize.Width - 20, height = ClientSize.Height - 40;
+			for (int num = 3; num < last.Length; num += 3)
+			{
+				double[] values = readings.Where(r => r.Length == last.Length).Select(r => double.Parse(r[num + 1], CultureInfo.InvariantCulture)).ToArray();
+				double min = values.Min(), span = Math.Max(values.Max() - min, 1e-9);
+				Brush brush = new SolidBrush(colors[num / 3 % colors.Length]);
+				PointF[] points = values.Select((v, i) => new PointF(10 + width * i / Math.Max(values.Length - 1, 1), 30 + height - (float)((v - min) / span * height))).ToArray();
+				if (points.Length > 1)
+				{
+					e.Graphics.DrawLines(new Pen(brush, 2), points);
+				}
+				e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 125 * (num / 3 - 1), 6);
+			}
+		}
+	}
+}

@@ -1,0 +1,27 @@
+/* Stand-in for the modem lines of a serial port: a pseudo-terminal has none, so Mono's SerialPort.Open
+   fails there with "Inappropriate ioctl for device". Loaded with LD_PRELOAD, this lets the modem-line
+   ioctls succeed on a pseudo-terminal; every other call goes through unchanged. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <errno.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+
+int ioctl(int fd, unsigned long request, ...)
+{
+	static int (*real)(int, unsigned long, void *);
+	va_list ap;
+	va_start(ap, request);
+	void *arg = va_arg(ap, void *);
+	va_end(ap);
+	if (!real)
+		real = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
+	int result = real(fd, request, arg);
+	if (result == -1 && errno == ENOTTY &&
+	    (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC)) {
+		if (request == TIOCMGET)
+			*(int *)arg = 0;
+		return 0;
+	}
+	return result;
+}
