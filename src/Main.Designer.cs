@@ -35,6 +35,19 @@ namespace Manta2_Control_Software
 			InitializeComponent();
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				initTimeoutTimer.Dispose();
+				comTimeoutTimer.Dispose();
+				halfsecondTimer.Dispose();
+				keepAliveTimer.Dispose();
+				mantaPort = null;
+			}
+			base.Dispose(disposing);
+		}
+
 		private void InitializeComponent()
 		{
 			MenuStrip1.Items.AddRange(new ToolStripItem[] { SetBPToolStripMenuItem, GraphingToolStripMenuItem, CommandPromptToolStripMenuItem, SondeSetupToolStripMenuItem });
