@@ -16,7 +16,7 @@ namespace Manta2_Control_Software
 		public Graphs()
 		{
 			Text = "Graphs";
-			ClientSize = new Size(640, 400);
+			ClientSize = new Size(780, 400);
 			BackColor = Color.White;
 			DoubleBuffered = true;
 			ResizeRedraw = true;
@@ -49,7 +49,7 @@ namespace Manta2_Control_Software
 				{
 					e.Graphics.DrawLines(new Pen(brush, 2), points);
 				}
-				e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 125 * (num / 3 - 1), 6);
+				e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 150 * (num / 3 - 1), 6);
 			}
 		}
 	}

@@ -116,8 +116,8 @@ namespace Manta2_Control_Software
 
 		/// <summary>
 		/// The sonde answers a command with a line that starts with the command and a colon. That reply drops
-		/// the head of commandsToExecute and sends the next; the reply to "ver" marks the sonde initialized and
-		/// asks for its logging state before it scrolls.
+		/// the head of commandsToExecute and sends the next; the reply to the search's "ver" marks the sonde
+		/// initialized, ends the search and asks for the sonde's logging state before it scrolls.
 		/// </summary>
 		private void ReplyReceived(string line)
 		{
@@ -133,7 +133,7 @@ namespace Manta2_Control_Software
 			{
 				My.MyProject.Forms.CommandPrompt.OutputTextBox.AppendText(line + "\r\n");
 			}
-			if (Operators.CompareString(head, "ver", false) == 0)
+			if (Operators.CompareString(head, "ver", false) == 0 && (initTimeoutTimer.Enabled || !mantaInitialized))
 			{
 				mantaInitialized = true;
 				portOpenCount = 0;

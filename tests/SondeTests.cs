@@ -162,7 +162,7 @@ public class SondeTests : IDisposable
 		Assert.False(main.mantaInitialized);
 		Assert.Equal(1000, main.keepAliveTimer.Interval);
 		Signal("-CONT");
-		Until(() => main.mantaInitialized && main.keepAliveTimer.Interval == 5000, 20);
+		Until(() => main.mantaInitialized && main.keepAliveTimer.Interval == 5000 && !main.initTimeoutTimer.Enabled, 20);
 	});
 
 	[Fact]
@@ -211,6 +211,7 @@ public class SondeTests : IDisposable
 		main.CommandPromptToolStripMenuItem.PerformClick();
 		Assert.Contains("ver: sonde stand-in 2.2", output);
 		Assert.Contains("BP 760: barometric pressure 760 mmHg", output);
+		Assert.DoesNotContain("scroll -on", output);
 		Until(() => Received().Last() == "scroll -on -t 2");
 		Assert.False(main.commandPromptShowing);
 	});
