@@ -16,28 +16,28 @@ namespace Manta2_Control_Software
 			const BindingFlags fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 			MethodInfo raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.Instance | BindingFlags.NonPublic, null, new Type[] { typeof(SerialDataReceivedEventArgs) }, null);
 			object[] chars = { Activator.CreateInstance(typeof(SerialDataReceivedEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null) };
+			List<KeyValuePair<FieldInfo, FieldInfo>> portFields = new List<KeyValuePair<FieldInfo, FieldInfo>>();
+			foreach (FieldInfo form in typeof(My.MyProject.MyForms).GetFields(fields))
+			{
+				foreach (FieldInfo field in form.FieldType.GetFields(fields))
+				{
+					if (field.FieldType == typeof(SerialPort))
+					{
+						portFields.Add(new KeyValuePair<FieldInfo, FieldInfo>(form, field));
+					}
+				}
+			}
 			new Thread(() =>
 			{
 				while (true)
 				{
 					Thread.Sleep(20);
-					List<SerialPort> ports = new List<SerialPort>();
-					foreach (FieldInfo form in typeof(My.MyProject.MyForms).GetFields(fields))
-					{
-						object instance = form.GetValue(My.MyProject.Forms);
-						foreach (FieldInfo field in form.FieldType.GetFields(fields))
-						{
-							if (instance != null && field.FieldType == typeof(SerialPort) && field.GetValue(instance) is SerialPort port)
-							{
-								ports.Add(port);
-							}
-						}
-					}
-					foreach (SerialPort port in ports)
+					foreach (KeyValuePair<FieldInfo, FieldInfo> pair in portFields)
 					{
 						try
 						{
-							if (port.IsOpen && port.BytesToRead > 0)
+							object instance = pair.Key.GetValue(My.MyProject.Forms);
+							if (instance != null && pair.Value.GetValue(instance) is SerialPort port && port.IsOpen && port.BytesToRead > 0)
 							{
 								raise.Invoke(port, chars);
 							}
