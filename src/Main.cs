@@ -455,6 +455,7 @@ namespace Manta2_Control_Software
 							keepAliveTimer.Enabled = false;
 							SendSerialData("scr");
 							commandsToExecute = "";
+							return;
 						}
 						else
 						{
@@ -570,6 +571,7 @@ namespace Manta2_Control_Software
 					}
 					num = checked(num + 1);
 				}
+				serialCommKey.Close();
 				if (text2.Length > 0)
 				{
 					text2 = text2.Trim(new char[1] { ',' });
@@ -841,7 +843,7 @@ namespace Manta2_Control_Software
 							{
 								rawWrite("Y");
 							}
-							else if (!(data.IndexOf("Quit") == -1) | !(data.IndexOf("Sort") == -1) & calibrationFormShowing)
+							else if ((!(data.IndexOf("Quit") == -1) | !(data.IndexOf("Sort") == -1)) & calibrationFormShowing)
 							{
 								rawWrite("EXIT");
 							}
@@ -890,8 +892,7 @@ namespace Manta2_Control_Software
 				ex = obj;
 				if (mantaPort.IsOpen)
 				{
-					mantaPort.Dispose();
-					mantaPort = new global::System.IO.Ports.SerialPort();
+					mantaPort.Close();
 					mantaPort.Open();
 				}
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();

@@ -133,7 +133,9 @@ public class SondeTests : IDisposable
 		Call(main, "initTimeoutHandler");
 		Assert.Equal("COM3", main.currentPort);
 		Assert.Equal(passes, main.portOpenCount);
+		System.IO.Ports.SerialPort before = main.mantaPort;
 		Call(main, "initTimeoutHandler");
+		Assert.False(before.IsOpen);
 		Assert.Equal("COM3", main.currentPort);
 		Assert.Equal(passes + 1, main.portOpenCount);
 		Assert.True(main.mantaPort.IsOpen);
@@ -176,6 +178,11 @@ public class SondeTests : IDisposable
 		main.SendSerialData(new string('a', 1100));
 		Until(() => Received().Count(c => c.StartsWith("a")) == 3);
 		Assert.Equal(new[] { 512, 512, 76 }, Received().Where(c => c.StartsWith("a")).Select(c => c.Length));
+		Signal("-STOP");
+		main.SendSerialData(new string('b', 200000));
+		Assert.Equal("COM3", main.mantaPort.PortName);
+		Assert.True(main.mantaPort.IsOpen);
+		Signal("-CONT");
 	});
 
 	[Fact]
