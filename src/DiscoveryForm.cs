@@ -26,12 +26,14 @@ namespace Manta2_Control_Software
 
 		private void DiscoveryForm_Load(object sender, EventArgs e)
 		{
-			RegistryKey serialCommKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM\\", false);
-			foreach (string name in serialCommKey.GetValueNames())
+			using (RegistryKey serialCommKey = Registry.LocalMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM\\", false))
 			{
-				if (name.IndexOf("BthModem") != -1)
+				foreach (string name in serialCommKey.GetValueNames())
 				{
-					ListBox1.Items.Add(serialCommKey.GetValue(name));
+					if (name.IndexOf("BthModem") != -1)
+					{
+						ListBox1.Items.Add(serialCommKey.GetValue(name));
+					}
 				}
 			}
 		}

@@ -43,13 +43,16 @@ namespace Manta2_Control_Software
 			{
 				double[] values = readings.Where(r => r.Length == last.Length).Select(r => double.Parse(r[num + 1], CultureInfo.InvariantCulture)).ToArray();
 				double min = values.Min(), span = Math.Max(values.Max() - min, 1e-9);
-				Brush brush = new SolidBrush(colors[num / 3 % colors.Length]);
 				PointF[] points = values.Select((v, i) => new PointF(10 + width * i / Math.Max(values.Length - 1, 1), 30 + height - (float)((v - min) / span * height))).ToArray();
-				if (points.Length > 1)
+				using (Brush brush = new SolidBrush(colors[num / 3 % colors.Length]))
+				using (Pen pen = new Pen(brush, 2))
 				{
-					e.Graphics.DrawLines(new Pen(brush, 2), points);
+					if (points.Length > 1)
+					{
+						e.Graphics.DrawLines(pen, points);
+					}
+					e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 150 * (num / 3 - 1), 6);
 				}
-				e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 150 * (num / 3 - 1), 6);
 			}
 		}
 	}
