@@ -104,10 +104,9 @@ namespace Manta2_Control_Software
 					}
 				}
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(obj);
-				Exception ex = obj;
+				ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, TRACEONLY);
 				ProjectData.ClearProjectError();
 			}
@@ -193,10 +192,9 @@ namespace Manta2_Control_Software
 				}
 				File.AppendAllText(savedSettings.SnapshotFileLocation, reading + "\r\n");
 			}
-			catch (Exception obj)
+			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(obj);
-				Exception ex = obj;
+				ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, checked(SHOWMSG + LOGASEXC));
 				ProjectData.ClearProjectError();
 			}

@@ -14,7 +14,6 @@ namespace Manta2_Control_Software
 		/// </summary>
 		private void SetBPToolStripMenuItem_Click(object sender, global::System.EventArgs e)
 		{
-			global::System.Exception ex;
 			ushort num;
 			bool flag = TestMantaConnected(true);
 			if (flag)
@@ -40,10 +39,9 @@ namespace Manta2_Control_Software
 					}
 					bpFormShowing = false;
 				}
-				catch (global::System.Exception obj)
+				catch (global::System.Exception ex)
 				{
-					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-					ex = obj;
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 					bpFormShowing = false;
 					HandleError(Name, ex, checked(SHOWMSG + LOGASEXC));
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
@@ -62,10 +60,9 @@ namespace Manta2_Control_Software
 						My.MyProject.Forms.Graphs.Show();
 					}
 				}
-				catch (global::System.Exception obj)
+				catch (global::System.Exception ex)
 				{
-					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-					global::System.Exception ex = obj;
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 					HandleError(ex.Message, ex, TRACEONLY);
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 				}
@@ -82,10 +79,9 @@ namespace Manta2_Control_Software
 				TurnOnScrolling();
 				commandPromptShowing = false;
 			}
-			catch (global::System.Exception obj)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				global::System.Exception ex = obj;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, LOGASEVENT);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
@@ -94,7 +90,6 @@ namespace Manta2_Control_Software
 		private void TakeaSnapshot_Click(object sender, global::System.EventArgs e)
 		{
 			global::System.Windows.Forms.Button button;
-			global::System.Exception ex;
 			bool flag = TestMantaConnected(true);
 			if (flag)
 			{
@@ -119,10 +114,9 @@ namespace Manta2_Control_Software
 						commandsToExecute = "snapshot";
 					}
 				}
-				catch (global::System.Exception obj)
+				catch (global::System.Exception ex)
 				{
-					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-					ex = obj;
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 					HandleError(Name, ex, LOGASEVENT);
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 				}
@@ -136,10 +130,9 @@ namespace Manta2_Control_Software
 				My.MyProject.Forms.FileForm.exportAll = true;
 				showFileForm();
 			}
-			catch (global::System.Exception obj)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				global::System.Exception ex = obj;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, LOGASEVENT);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
@@ -153,10 +146,9 @@ namespace Manta2_Control_Software
 				{
 					SendSerialData("wipe");
 				}
-				catch (global::System.Exception obj)
+				catch (global::System.Exception ex)
 				{
-					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-					global::System.Exception ex = obj;
+					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 					HandleError(Name, ex, LOGASEVENT);
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 				}
@@ -175,14 +167,13 @@ namespace Manta2_Control_Software
 				text = $"{currentVersion}";
 				ProdVer = text;
 			}
-			catch (global::System.Exception obj)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				ProdVer = "2.2.";
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
 			int num;
-			global::System.Exception ex;
 			try
 			{
 				savedSettings.LoadSettings();
@@ -215,10 +206,9 @@ namespace Manta2_Control_Software
 					global::System.Windows.Forms.MessageBox.Show("Program Loaded");
 				}
 			}
-			catch (global::System.Exception obj2)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
-				ex = obj2;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, LOGASEVENT);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
@@ -228,7 +218,6 @@ namespace Manta2_Control_Software
 		{
 			string[] array;
 			ushort num;
-			global::System.Exception ex;
 			try
 			{
 				ToolStripStatusLabel2.Text = "| Snapshot: " + savedSettings.SnapshotFileLocation;
@@ -345,10 +334,9 @@ namespace Manta2_Control_Software
 					Text = "Logiciel Contrôle Scuba - " + array[0] + "." + array[1];
 				}
 			}
-			catch (global::System.Exception obj)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				ex = obj;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				HandleError(Name, ex, LOGASEXC);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
@@ -431,7 +419,6 @@ namespace Manta2_Control_Software
 		private void keepAliveTimerHandler(object sender, global::System.EventArgs e)
 		{
 			int num;
-			global::System.Exception ex;
 			try
 			{
 				if (!enableCTTimer)
@@ -522,10 +509,9 @@ namespace Manta2_Control_Software
 					clearScreenTimeout = true;
 				}
 			}
-			catch (global::System.Exception obj)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				ex = obj;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				currentPort = "nextport";
 				global::System.Windows.Forms.MessageBox.Show(ex.Message);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
@@ -547,13 +533,6 @@ namespace Manta2_Control_Software
 			string text4;
 			object obj;
 			string text5;
-			global::System.UnauthorizedAccessException ex;
-			global::System.ArgumentException ex2;
-			global::System.IO.FileNotFoundException ex3;
-			global::System.IO.IOException ex4;
-			global::System.Exception ex5;
-			global::System.TimeoutException ex6;
-			global::System.Exception ex7;
 			try
 			{
 				localMachine = global::Microsoft.Win32.Registry.LocalMachine;
@@ -686,10 +665,9 @@ namespace Manta2_Control_Software
 								}
 							}
 						}
-						catch (global::System.UnauthorizedAccessException ex8)
+						catch (global::System.UnauthorizedAccessException ex)
 						{
-							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex8);
-							ex = ex8;
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 							// On the first access denial the same port is kept for one retry on
 							// the next tick. This works because fromPortSelection stops the port
 							// from advancing. Only a repeated denial is traced.
@@ -705,32 +683,28 @@ namespace Manta2_Control_Software
 							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 							return;
 						}
-						catch (global::System.ArgumentException ex9)
+						catch (global::System.ArgumentException ex)
 						{
-							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex9);
-							ex2 = ex9;
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 							currentPort = "nextport";
 							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 						}
-						catch (global::System.IO.FileNotFoundException ex10)
+						catch (global::System.IO.FileNotFoundException ex)
 						{
-							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex10);
-							ex3 = ex10;
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 							currentPort = "nextport";
 							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 						}
-						catch (global::System.IO.IOException ex11)
+						catch (global::System.IO.IOException ex)
 						{
-							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex11);
-							ex4 = ex11;
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 							global::System.Windows.Forms.MessageBox.Show("Cannot open " + currentPort + ", you may need to restart the Program.");
 							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 						}
-						catch (global::System.Exception obj2)
+						catch (global::System.Exception ex)
 						{
-							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
-							ex5 = obj2;
-							HandleError(ex5.Message, ex5, TRACEONLY);
+							global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
+							HandleError(ex.Message, ex, TRACEONLY);
 							global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 						}
 						Invalidate();
@@ -765,23 +739,21 @@ namespace Manta2_Control_Software
 					ToolStripStatusLabel1.Text = "No COM Ports Found";
 				}
 			}
-			catch (global::System.TimeoutException obj3)
+			catch (global::System.TimeoutException ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj3);
-				ex6 = obj3;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				if (errorNotShown < 2)
 				{
 					global::System.Windows.Forms.MessageBox.Show(currentPort + " did not respond");
 				}
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
-			catch (global::System.Exception obj4)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj4);
-				ex7 = obj4;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				if (errorNotShown < 2)
 				{
-					global::System.Windows.Forms.MessageBox.Show(ex7.Message);
+					global::System.Windows.Forms.MessageBox.Show(ex.Message);
 				}
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
@@ -795,8 +767,6 @@ namespace Manta2_Control_Software
 		{
 			int num;
 			string text;
-			global::System.TimeoutException ex;
-			global::System.Exception ex2;
 			try
 			{
 				if (!programmingMode)
@@ -886,10 +856,9 @@ namespace Manta2_Control_Software
 					while (text.Length > 0);
 				}
 			}
-			catch (global::System.TimeoutException obj)
+			catch (global::System.TimeoutException ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				ex = obj;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				if (mantaPort.IsOpen)
 				{
 					mantaPort.Close();
@@ -897,11 +866,10 @@ namespace Manta2_Control_Software
 				}
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
-			catch (global::System.Exception obj2)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
-				ex2 = obj2;
-				HandleError(Name, ex2, TRACEONLY);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
+				HandleError(Name, ex, TRACEONLY);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
 		}
@@ -928,8 +896,6 @@ namespace Manta2_Control_Software
 		{
 			global::System.IAsyncResult asyncResult;
 			string text;
-			global::System.Threading.ThreadAbortException ex;
-			global::System.Exception ex2;
 			try
 			{
 				if (!FormClosingBool)
@@ -942,18 +908,15 @@ namespace Manta2_Control_Software
 					text = Conversions.ToString(ListView1.EndInvoke(asyncResult));
 				}
 			}
-			catch (global::System.Threading.ThreadAbortException obj)
+			catch (global::System.Threading.ThreadAbortException ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj);
-				ex = obj;
-				ex = null;
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
-			catch (global::System.Exception obj2)
+			catch (global::System.Exception ex)
 			{
-				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(obj2);
-				ex2 = obj2;
-				HandleError(Name, ex2, LOGASEVENT);
+				global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
+				HandleError(Name, ex, LOGASEVENT);
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
 		}
