@@ -195,7 +195,7 @@ namespace Manta2_Control_Software
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				HandleError(Name, ex, checked(SHOWMSG + LOGASEXC));
+				HandleError(Name, ex, SHOWMSG + LOGASEXC);
 				ProjectData.ClearProjectError();
 			}
 		}

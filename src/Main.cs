@@ -14,23 +14,15 @@ namespace Manta2_Control_Software
 		/// </summary>
 		private void SetBPToolStripMenuItem_Click(object sender, global::System.EventArgs e)
 		{
-			ushort num;
-			bool flag = TestMantaConnected(true);
-			if (flag)
+			if (TestMantaConnected(true))
 			{
 				try
 				{
 					bpFormShowing = true;
 					TurnOffScrolling();
-					flag = My.MyProject.Forms.SetBP.ShowDialog() == global::System.Windows.Forms.DialogResult.OK;
-					if (flag)
+					if (My.MyProject.Forms.SetBP.ShowDialog() == global::System.Windows.Forms.DialogResult.OK)
 					{
-						Main main = this;
-						string text = "BP ";
-						string text2 = My.MyProject.Forms.SetBP.BPTextBox.Text;
-						string str = "|wconfig|scroll -on -t ";
-						num = savedSettings.ScrollInterval;
-						main.commandsToExecute = text + text2 + str + num.ToString();
+						commandsToExecute = "BP " + My.MyProject.Forms.SetBP.BPTextBox.Text + "|wconfig|scroll -on -t " + savedSettings.ScrollInterval.ToString();
 						SendSerialData(commandsToExecute.Substring(0, commandsToExecute.IndexOf("|")));
 					}
 					else
@@ -43,7 +35,7 @@ namespace Manta2_Control_Software
 				{
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
 					bpFormShowing = false;
-					HandleError(Name, ex, checked(SHOWMSG + LOGASEXC));
+					HandleError(Name, ex, SHOWMSG + LOGASEXC);
 					global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 				}
 			}
@@ -89,18 +81,15 @@ namespace Manta2_Control_Software
 
 		private void TakeaSnapshot_Click(object sender, global::System.EventArgs e)
 		{
-			global::System.Windows.Forms.Button button;
-			bool flag = TestMantaConnected(true);
-			if (flag)
+			if (TestMantaConnected(true))
 			{
 				try
 				{
-					button = (global::System.Windows.Forms.Button)sender;
+					global::System.Windows.Forms.Button button = (global::System.Windows.Forms.Button)sender;
 					// A button whose caption contains "without" takes an unannotated snapshot.
 					// Queuing "snapshot" needs a saved non-empty snapshot location. Otherwise
 					// nothing is queued.
-					flag = !(button.Text.IndexOf("without") == -1);
-					if (flag)
+					if (!(button.Text.IndexOf("without") == -1))
 					{
 						annotateSnapshot = false;
 					}
@@ -108,8 +97,7 @@ namespace Manta2_Control_Software
 					{
 						annotateSnapshot = true;
 					}
-					flag = !(Operators.CompareString(savedSettings.SnapshotFileLocation, null, false) == 0);
-					if (flag && savedSettings.SnapshotFileLocation.Length > 0)
+					if (!(Operators.CompareString(savedSettings.SnapshotFileLocation, null, false) == 0) && savedSettings.SnapshotFileLocation.Length > 0)
 					{
 						commandsToExecute = "snapshot";
 					}
