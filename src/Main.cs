@@ -145,15 +145,11 @@ namespace Manta2_Control_Software
 
 		private void Main_Load(object sender, global::System.EventArgs e)
 		{
-			global::System.Version currentVersion;
-			string text;
 			try
 			{
 				// CurrentDeployment throws when the program was not installed through ClickOnce.
 				// That is why a fallback version string is set.
-				currentVersion = global::System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion;
-				text = $"{currentVersion}";
-				ProdVer = text;
+				ProdVer = global::System.Deployment.Application.ApplicationDeployment.CurrentDeployment.CurrentVersion.ToString();
 			}
 			catch (global::System.Exception ex)
 			{
@@ -161,20 +157,14 @@ namespace Manta2_Control_Software
 				ProdVer = "2.2.";
 				global::Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
 			}
-			int num;
 			try
 			{
 				savedSettings.LoadSettings();
-				num = 1;
-				int num2;
-				do
+				// Indices 1 through 34 are cleared. Index 0 is left untouched.
+				for (int field = 1; field <= 34; field++)
 				{
-					// Indices 1 through 34 are cleared. Index 0 is left untouched.
-					My.MyProject.Forms.NewMantaSetup.fieldValues[num] = "";
-					num = checked(num + 1);
-					num2 = 34;
+					My.MyProject.Forms.NewMantaSetup.fieldValues[field] = "";
 				}
-				while (num <= num2);
 				ToolStripProgressBar1.Visible = true;
 				ToolStripProgressBar1.Maximum = 5;
 				captureIsOn = false;
@@ -204,8 +194,6 @@ namespace Manta2_Control_Software
 
 		private void Main_Paint(object sender, global::System.Windows.Forms.PaintEventArgs e)
 		{
-			string[] array;
-			ushort num;
 			try
 			{
 				ToolStripStatusLabel2.Text = "| Snapshot: " + savedSettings.SnapshotFileLocation;
@@ -223,41 +211,27 @@ namespace Manta2_Control_Software
 					ToolStripStatusLabel3.Text = "| Scuba Logging is ";
 					if (loggingIsOn)
 					{
-						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel3;
-						toolStripStatusLabel.Text += "ON";
+						ToolStripStatusLabel3.Text += "ON";
 					}
 					else
 					{
-						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel3;
-						toolStripStatusLabel.Text += "OFF";
+						ToolStripStatusLabel3.Text += "OFF";
 					}
 					ToolStripStatusLabel4.Text = "| Log Interval: ";
 					// Minute intervals are shown as hours plus minutes. For example, 135 shows as
 					// "2 hr 15 min", and 45 shows as "45 min".
-					num = Convert.ToUInt16(loggingInterval);
+					ushort interval = Convert.ToUInt16(loggingInterval);
 					if (My.MyProject.Forms.LoggingSetup.LogIntervalIsSeconds)
 					{
-						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel = ToolStripStatusLabel4;
-						toolStripStatusLabel.Text += num.ToString() + " sec";
+						ToolStripStatusLabel4.Text += interval.ToString() + " sec";
 					}
 					else
 					{
-						if (num >= 60)
+						if (interval >= 60)
 						{
-							global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel2 = ToolStripStatusLabel4;
-							global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel3 = toolStripStatusLabel2;
-							string text = toolStripStatusLabel2.Text;
-							ushort num2 = Convert.ToUInt16(num / 60);
-							toolStripStatusLabel3.Text = text + num2.ToString() + " hr ";
+							ToolStripStatusLabel4.Text += (interval / 60).ToString() + " hr ";
 						}
-						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel4 = ToolStripStatusLabel4;
-						global::System.Windows.Forms.ToolStripStatusLabel toolStripStatusLabel5 = toolStripStatusLabel4;
-						string text2 = toolStripStatusLabel4.Text;
-						checked
-						{
-							int num3 = num % 60;
-							toolStripStatusLabel5.Text = text2 + num3.ToString() + " min";
-						}
+						ToolStripStatusLabel4.Text += (interval % 60).ToString() + " min";
 					}
 					ToolStripStatusLabel5.Text = "| Log File: " + logFileName;
 					ToolStripProgressBar1.Visible = false;
@@ -316,10 +290,10 @@ namespace Manta2_Control_Software
 				}
 				// The title uses the first two version parts, so ProdVer needs at least one '.'.
 				// The fallback "2.2." gives "2.2".
-				array = ProdVer.Split(new char[1] { '.' });
+				string[] versionParts = ProdVer.Split(new char[1] { '.' });
 				if (Operators.CompareString(global::System.Threading.Thread.CurrentThread.CurrentUICulture.Name, "fr-FR", false) == 0)
 				{
-					Text = "Logiciel Contrôle Scuba - " + array[0] + "." + array[1];
+					Text = "Logiciel Contrôle Scuba - " + versionParts[0] + "." + versionParts[1];
 				}
 			}
 			catch (global::System.Exception ex)
