@@ -342,14 +342,12 @@ namespace Manta2_Control_Software
 		{
 			if (settingSNs)
 			{
-				bool flag = !(commandsToExecute.IndexOf("|") == -1);
-				if (flag)
+				if (!(commandsToExecute.IndexOf("|") == -1))
 				{
 					// The shown text keeps the trailing '|', because the substring length is
 					// IndexOf+1.
 					My.MyProject.Forms.CustomMessageBox.Line1 = "Programming Scuba, " + commandsToExecute.Substring(0, checked(commandsToExecute.IndexOf("|") + 1));
-					flag = !My.MyProject.Forms.CustomMessageBox.Visible;
-					if (flag)
+					if (!My.MyProject.Forms.CustomMessageBox.Visible)
 					{
 						My.MyProject.Forms.CustomMessageBox.Show();
 					}
@@ -380,7 +378,7 @@ namespace Manta2_Control_Software
 		/// </summary>
 		private void keepAliveTimerHandler(object sender, global::System.EventArgs e)
 		{
-			int num;
+			int row;
 			try
 			{
 				if (!enableCTTimer)
@@ -417,14 +415,14 @@ namespace Manta2_Control_Software
 				{
 					clearedScreenBefore = true;
 					keepAliveTimer.Interval = 1000;
-					int num2 = checked(ListView1.Items.Count - 1);
-					num = 1;
+					int lastRow = checked(ListView1.Items.Count - 1);
+					row = 1;
 					// Row 0 is skipped, so its values stay as they are.
-					while (num <= num2)
+					while (row <= lastRow)
 					{
-						ListView1.Items[num].SubItems[1].Text = "***";
-						ListView1.Items[num].SubItems[2].Text = "***";
-						num = checked(num + 1);
+						ListView1.Items[row].SubItems[1].Text = "***";
+						ListView1.Items[row].SubItems[2].Text = "***";
+						row = checked(row + 1);
 					}
 					if (mantaInitialized)
 					{
@@ -490,33 +488,33 @@ namespace Manta2_Control_Software
 		{
 			global::Microsoft.Win32.RegistryKey serialCommKey;
 			global::Microsoft.Win32.RegistryKey localMachine;
-			string text2;
-			string text3;
-			string text4;
-			object obj;
-			string text5;
+			string portList;
+			string valueName;
+			string portName;
+			bool portListed;
+			string listedPort;
 			try
 			{
 				localMachine = global::Microsoft.Win32.Registry.LocalMachine;
 				serialCommKey = localMachine.OpenSubKey("HARDWARE\\DEVICEMAP\\SERIALCOMM\\", false);
-				text2 = "";
+				portList = "";
 				Array.Clear(PortsString, 0, PortsString.Length);
 				string[] valueNames = serialCommKey.GetValueNames();
-				int num = 0;
-				while (num < valueNames.Length)
+				int valueIndex = 0;
+				while (valueIndex < valueNames.Length)
 				{
-					text3 = valueNames[num];
-					if (!(text3.IndexOf("Serial") == -1))
+					valueName = valueNames[valueIndex];
+					if (!(valueName.IndexOf("Serial") == -1))
 					{
-						text2 = Conversions.ToString(Operators.AddObject(text2, Operators.AddObject(serialCommKey.GetValue(text3), ",")));
+						portList = Conversions.ToString(Operators.AddObject(portList, Operators.AddObject(serialCommKey.GetValue(valueName), ",")));
 					}
-					num = checked(num + 1);
+					valueIndex = checked(valueIndex + 1);
 				}
 				serialCommKey.Close();
-				if (text2.Length > 0)
+				if (portList.Length > 0)
 				{
-					text2 = text2.Trim(new char[1] { ',' });
-					PortsString = text2.Split(',');
+					portList = portList.Trim(new char[1] { ',' });
+					PortsString = portList.Split(',');
 					if (DebugCOM)
 					{
 						global::System.Windows.Forms.MessageBox.Show("Trying ports");
@@ -527,22 +525,22 @@ namespace Manta2_Control_Software
 					if (!fromPortSelection)
 					{
 						string[] portsString = PortsString;
-						int num2 = 0;
+						int portIndex = 0;
 						// If currentPort matches the last list entry, the loop ends with
 						// "nextport". That wraps the search back to the start.
-						while (num2 < portsString.Length)
+						while (portIndex < portsString.Length)
 						{
-							text4 = portsString[num2];
-							if (Operators.CompareString(currentPort, text4, false) == 0)
+							portName = portsString[portIndex];
+							if (Operators.CompareString(currentPort, portName, false) == 0)
 							{
 								currentPort = "nextport";
 							}
 							else if (Operators.CompareString(currentPort, "nextport", false) == 0)
 							{
-								currentPort = text4;
+								currentPort = portName;
 								break;
 							}
-							num2 = checked(num2 + 1);
+							portIndex = checked(portIndex + 1);
 						}
 					}
 					fromPortSelection = false;
@@ -586,21 +584,21 @@ namespace Manta2_Control_Software
 					{
 						try
 						{
-							obj = false;
+							portListed = false;
 							string[] portsString = PortsString;
-							int num4 = 0;
-							while (num4 < portsString.Length)
+							int listedIndex = 0;
+							while (listedIndex < portsString.Length)
 							{
-								text5 = portsString[num4];
-								if (Operators.CompareString(currentPort, text5, false) == 0)
+								listedPort = portsString[listedIndex];
+								if (Operators.CompareString(currentPort, listedPort, false) == 0)
 								{
-									obj = true;
+									portListed = true;
 								}
-								num4 = checked(num4 + 1);
+								listedIndex = checked(listedIndex + 1);
 							}
 							// A port name no longer in the registry list is dropped. The next tick
 							// restarts the search from the first port.
-							if (Conversions.ToBoolean(Operators.NotObject(obj)))
+							if (!portListed)
 							{
 								fromPortSelection = false;
 								currentPort = "nextport";
@@ -727,13 +725,13 @@ namespace Manta2_Control_Software
 		/// </summary>
 		public void SendSerialData(string data)
 		{
-			int num;
-			string text;
+			int chunkSize;
+			string remainder;
 			try
 			{
 				if (!programmingMode)
 				{
-					num = 512;
+					chunkSize = 512;
 					if (data.Length == 0)
 					{
 						return;
@@ -750,18 +748,18 @@ namespace Manta2_Control_Software
 						{
 							break;
 						}
-						text = "";
+						remainder = "";
 						myListener.WriteLine("About to write.");
-						if (data.Length > num)
+						if (data.Length > chunkSize)
 						{
-							text = data.Substring(num);
-							data = data.Substring(0, num);
+							remainder = data.Substring(chunkSize);
+							data = data.Substring(0, chunkSize);
 						}
 						if (!Information.IsNothing(mantaPort) && comsOpen())
 						{
 							// Several command words are translated before writing. The checks are
 							// substring matches in this order, so the first match wins. For
-							// example, any text containing "z" becomes "reset", but only while the
+							// example, any remainder containing "z" becomes "reset", but only while the
 							// calibration form shows.
 							if (!(data.IndexOf("ENTER") == -1) & calibrationFormShowing)
 							{
@@ -813,9 +811,9 @@ namespace Manta2_Control_Software
 						{
 							myListener.WriteLine("Cannot write: " + data + ".  No port open.");
 						}
-						data = text;
+						data = remainder;
 					}
-					while (text.Length > 0);
+					while (remainder.Length > 0);
 				}
 			}
 			catch (global::System.TimeoutException ex)
