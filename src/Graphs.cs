@@ -39,19 +39,19 @@ namespace Manta2_Control_Software
 			}
 			string[] last = readings[readings.Count - 1];
 			float width = ClientSize.Width - 20, height = ClientSize.Height - 40;
-			for (int num = 3; num < last.Length; num += 3)
+			for (int column = 3; column < last.Length; column += 3)
 			{
-				double[] values = readings.Where(r => r.Length == last.Length).Select(r => double.Parse(r[num + 1], CultureInfo.InvariantCulture)).ToArray();
+				double[] values = readings.Where(r => r.Length == last.Length).Select(r => double.Parse(r[column + 1], CultureInfo.InvariantCulture)).ToArray();
 				double min = values.Min(), span = Math.Max(values.Max() - min, 1e-9);
 				PointF[] points = values.Select((v, i) => new PointF(10 + width * i / Math.Max(values.Length - 1, 1), 30 + height - (float)((v - min) / span * height))).ToArray();
-				using (Brush brush = new SolidBrush(colors[num / 3 % colors.Length]))
+				using (Brush brush = new SolidBrush(colors[column / 3 % colors.Length]))
 				using (Pen pen = new Pen(brush, 2))
 				{
 					if (points.Length > 1)
 					{
 						e.Graphics.DrawLines(pen, points);
 					}
-					e.Graphics.DrawString(last[num] + " " + last[num + 1] + " " + last[num + 2], Font, brush, 10 + 150 * (num / 3 - 1), 6);
+					e.Graphics.DrawString(last[column] + " " + last[column + 1] + " " + last[column + 2], Font, brush, 10 + 150 * (column / 3 - 1), 6);
 				}
 			}
 		}

@@ -168,14 +168,14 @@ namespace Manta2_Control_Software
 			if (ListView1.Items.Count != rows)
 			{
 				ListView1.Items.Clear();
-				for (int num = 0; num < rows; num++)
+				for (int i = 0; i < rows; i++)
 				{
 					ListView1.Items.Add(new ListViewItem(new string[3] { "", "", "" }));
 				}
 			}
-			for (int num = 0; num < rows * 3; num++)
+			for (int i = 0; i < rows * 3; i++)
 			{
-				ListView1.Items[num / 3].SubItems[num % 3].Text = parts[num];
+				ListView1.Items[i / 3].SubItems[i % 3].Text = parts[i];
 			}
 			ListView1.Items[0].Text = usingBT != 0 ? btName : currentPort;
 			My.MyProject.Forms.Graphs.AddReading(parts);

@@ -19,11 +19,11 @@ namespace Manta2_Control_Software
 			Text = "Sonde Setup";
 			ClientSize = new System.Drawing.Size(560, 420);
 			TableLayoutPanel panel = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 4, AutoScroll = true };
-			for (int num = 1; num <= 34; num++)
+			for (int field = 1; field <= 34; field++)
 			{
-				FieldTextBoxes[num] = new TextBox();
-				panel.Controls.Add(new Label { Text = "Value " + num.ToString(), AutoSize = true });
-				panel.Controls.Add(FieldTextBoxes[num]);
+				FieldTextBoxes[field] = new TextBox();
+				panel.Controls.Add(new Label { Text = "Value " + field.ToString(), AutoSize = true });
+				panel.Controls.Add(FieldTextBoxes[field]);
 			}
 			Controls.Add(panel);
 			Controls.Add(ProgramButton);
@@ -34,21 +34,21 @@ namespace Manta2_Control_Software
 
 		private void NewMantaSetup_Load(object sender, EventArgs e)
 		{
-			for (int num = 1; num <= 34; num++)
+			for (int field = 1; field <= 34; field++)
 			{
-				FieldTextBoxes[num].Text = fieldValues[num];
+				FieldTextBoxes[field].Text = fieldValues[field];
 			}
 		}
 
 		private void ProgramButton_Click(object sender, EventArgs e)
 		{
 			string commands = "";
-			for (int num = 1; num <= 34; num++)
+			for (int field = 1; field <= 34; field++)
 			{
-				fieldValues[num] = FieldTextBoxes[num].Text;
-				if (fieldValues[num].Length > 0)
+				fieldValues[field] = FieldTextBoxes[field].Text;
+				if (fieldValues[field].Length > 0)
 				{
-					commands = commands + "sn " + num.ToString() + " " + fieldValues[num] + "|";
+					commands = commands + "sn " + field.ToString() + " " + fieldValues[field] + "|";
 				}
 			}
 			Main main = My.MyProject.Forms.Main;
