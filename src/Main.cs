@@ -759,7 +759,7 @@ namespace Manta2_Control_Software
 						{
 							// Several command words are translated before writing. The checks are
 							// substring matches in this order, so the first match wins. For
-							// example, any remainder containing "z" becomes "reset", but only while the
+							// example, any text containing "z" becomes "reset", but only while the
 							// calibration form shows.
 							if (!(data.IndexOf("ENTER") == -1) & calibrationFormShowing)
 							{
